@@ -128,7 +128,7 @@ namespace UnityEngine
 			if (!File.Exists(path)) return null;
 			using (var zip = new ZipArchive(File.OpenRead(path)))
 			{
-				return new AssetBundle { name = Path.GetFileName(path), assetNames = zip.Entries.Select(entry => entry.FullName).ToList() };
+				return new AssetBundle { assetNames = zip.Entries.Select(entry => entry.FullName).ToList() };
 			}
 		}
 
