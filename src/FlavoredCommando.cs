@@ -203,7 +203,7 @@ namespace FlavoredCommando
 				{
 					itemBody = info.attacker.GetComponent<CharacterBody>();
 				}
-				if (itemBody != null)
+				if (itemBody != null && itemBody.skillLocator)
 				{
 					if (itemBody.skillLocator.primary)
 					{
@@ -240,7 +240,7 @@ namespace FlavoredCommando
 							{
 								owner = info.attacker,
 								origin = info.position,
-								aimVector = info.position,
+								aimVector = self.body.corePosition - info.position,
 								bulletCount = 1,
 								procCoefficient = Skills.TripleTap.echoProcCoefficient,
 								damage = 0.1f * itemBody.damage * info.procCoefficient,

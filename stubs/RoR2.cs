@@ -2,7 +2,7 @@
 // with stats, health, a weapon state machine and skill slots, bullets, damage and healing, and a factory
 // for Commando bodies like the game's prefab. Left out: spread, falloff, armor's damage reduction, critical
 // damage, effects, sounds, animation and networking. A bullet flies straight along its aim and hits the
-// nearest other body whose hurt sphere lies within its radius and reach.
+// nearest other body ahead of it whose hurt sphere lies within its radius and reach.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,6 +32,7 @@ namespace RoR2
 
 		public SkillLocator skillLocator => GetComponent<SkillLocator>();
 		public HealthComponent healthComponent => GetComponent<HealthComponent>();
+		public Vector3 corePosition => transform.position;
 
 		public void RecalculateStats() => On.RoR2.CharacterBody.chain(this);
 
@@ -110,8 +111,8 @@ namespace RoR2
 				CharacterBody body = gameObject.GetComponent<CharacterBody>();
 				if (!body) continue;
 				Vector3 center = body.transform.position;
-				float along = Math.Max(0f, Math.Min(maxDistance, Vector3.Dot(center - origin, direction)));
-				if ((center - (origin + direction * along)).magnitude > body.radius + radius || along >= nearest) continue;
+				float along = Math.Min(maxDistance, Vector3.Dot(center - origin, direction));
+				if (along < 0f || (center - (origin + direction * along)).magnitude > body.radius + radius || along >= nearest) continue;
 				nearest = along;
 				target = body.healthComponent;
 				position = center + (origin - center).normalized * body.radius;

@@ -43,9 +43,15 @@ public class JobTests
 	[Fact]
 	public void TripleTapFiresThreeAlternatingBulletsEachWithAnEcho()
 	{
-		foreach ((float attackSpeed, float duration) in new[] { (1f, 0.45f), (2.5f, 0.1875f) })
+		foreach ((float attackSpeed, float duration, bool towardWorldOrigin) in new[] { (1f, 0.45f, false), (2.5f, 0.1875f, true) })
 		{
 			(CharacterBody shooter, CharacterBody target) = Game.Spawn(TripleTapName, attackSpeed: attackSpeed);
+			if (towardWorldOrigin)
+			{
+				// The echo is aimed into the target, whichever way the shot went.
+				shooter.aimDirection = new Vector3(-1f, 0f, 0f);
+				target.transform.position = shooter.transform.position + new Vector3(-5f, 0f, 0f);
+			}
 			float took = Game.Fire(shooter);
 			Assert.InRange(took, duration, duration + 3 * Time.fixedDeltaTime);
 			Assert.Equal(new[] { "MuzzleLeft", "MuzzleRight", "MuzzleLeft" }, Game.Muzzles);
@@ -63,6 +69,11 @@ public class JobTests
 		(CharacterBody shooter, CharacterBody target) = Game.Spawn(TripleTapName);
 		target.healthComponent.TakeDamage(new DamageInfo { attacker = shooter.gameObject, damage = 5f, procCoefficient = 0f });
 		Assert.Empty(Game.Hits);
+		var bare = new GameObject("BodyWithoutSkillLocator");
+		bare.SetActive(false);
+		bare.AddComponent<CharacterBody>();
+		target.healthComponent.TakeDamage(new DamageInfo { attacker = bare, damage = 5f, procCoefficient = 1f });
+		Assert.Equal(90f, target.healthComponent.health);
 		target.healthComponent.godMode = true;
 		Game.Fire(shooter);
 		Assert.Equal(3, Game.Hits.Count);
