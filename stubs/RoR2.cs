@@ -110,7 +110,7 @@ namespace RoR2
 			{
 				CharacterBody body = gameObject.GetComponent<CharacterBody>();
 				if (!body) continue;
-				Vector3 center = body.transform.position;
+				Vector3 center = body.corePosition;
 				float along = Math.Min(maxDistance, Vector3.Dot(center - origin, direction));
 				if (along < 0f || (center - (origin + direction * along)).magnitude > body.radius + radius || along >= nearest) continue;
 				nearest = along;
