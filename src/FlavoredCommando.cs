@@ -196,28 +196,28 @@ namespace FlavoredCommando
 		private void HealthComponent_TakeDamage(On.RoR2.HealthComponent.orig_TakeDamage orig, HealthComponent self, DamageInfo info)
         {
 			bool doEffect = false;
-			CharacterBody itemBody = null;
+			CharacterBody attackerBody = null;
 			if (info.attacker)
 			{
 				if (info.attacker.GetComponent<CharacterBody>())
 				{
-					itemBody = info.attacker.GetComponent<CharacterBody>();
+					attackerBody = info.attacker.GetComponent<CharacterBody>();
 				}
-				if (itemBody != null && itemBody.skillLocator)
+				if (attackerBody != null && attackerBody.skillLocator)
 				{
-					if (itemBody.skillLocator.primary)
+					if (attackerBody.skillLocator.primary)
 					{
-						if (itemBody.skillLocator.primary.skillNameToken == "FLAVORED_COMMANDO_PRIMARY_TRIPLETAP_NAME" && !DamageAPI.HasModdedDamageType(info, tripleTapEcho))
+						if (attackerBody.skillLocator.primary.skillNameToken == "FLAVORED_COMMANDO_PRIMARY_TRIPLETAP_NAME" && !DamageAPI.HasModdedDamageType(info, tripleTapEcho))
 						{
 							doEffect = true;
 						}
-						if (itemBody.skillLocator.primary.skillNameToken == "FLAVORED_COMMANDO_PRIMARY_HEADSHOT_NAME")
+						if (attackerBody.skillLocator.primary.skillNameToken == "FLAVORED_COMMANDO_PRIMARY_HEADSHOT_NAME")
 						{
 							if (info.crit)
 							{
 								// Scales crit hits by half the attacker's crit chance in percent,
 								// e.g. crit 40 gives damage times 1.2.
-								info.damage *= 1 + (itemBody.crit / 200);
+								info.damage *= 1 + (attackerBody.crit / 200);
 							}
 						}
 					}
@@ -243,7 +243,7 @@ namespace FlavoredCommando
 								aimVector = self.body.corePosition - info.position,
 								bulletCount = 1,
 								procCoefficient = Skills.TripleTap.echoProcCoefficient,
-								damage = 0.1f * itemBody.damage * info.procCoefficient,
+								damage = 0.1f * attackerBody.damage * info.procCoefficient,
 								force = 0f,
 								falloffModel = BulletAttack.FalloffModel.None,
 								isCrit = false,
@@ -269,8 +269,8 @@ namespace FlavoredCommando
 			{
 				// Recharging by remaining/1.75 leaves about 43% of the cooldown, e.g. 6s left
 				// becomes about 3.43s.
-				itemBody.skillLocator.primary.RunRecharge(itemBody.skillLocator.primary.cooldownRemaining / 1.75f);
-				itemBody.skillLocator.DeductCooldownFromAllSkillsServer(1f);
+				attackerBody.skillLocator.primary.RunRecharge(attackerBody.skillLocator.primary.cooldownRemaining / 1.75f);
+				attackerBody.skillLocator.DeductCooldownFromAllSkillsServer(1f);
 			}
 		}
 
