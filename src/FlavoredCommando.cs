@@ -56,33 +56,33 @@ namespace FlavoredCommando
 
 			// Each variant is appended to the existing primary family, so the stock primary
 			// remains the first choice.
-			SkillDef skillDef1 = NewSkillDef(new SerializableEntityStateType(typeof(Skills.TripleTap)),
+			SkillDef tripleTapSkillDef = NewSkillDef(new SerializableEntityStateType(typeof(Skills.TripleTap)),
 				Assets.tripleTapIcon, "FLAVORED_COMMANDO_PRIMARY_TRIPLETAP_DESCRIPTION", "FlavoredCommandoPrimaryTripleTap", "FLAVORED_COMMANDO_PRIMARY_TRIPLETAP_NAME");
 
-			AddSkill(skillDef1, skillFamily);
+			AddSkill(tripleTapSkillDef, skillFamily);
 
-			SkillDef skillDef2 = NewSkillDef(new SerializableEntityStateType(typeof(Skills.Headshot)),
+			SkillDef headshotSkillDef = NewSkillDef(new SerializableEntityStateType(typeof(Skills.Headshot)),
 				Resources.Load<SkillDef>("skilldefs/toolbotbody/toolbotbodyswap").icon, "FLAVORED_COMMANDO_PRIMARY_HEADSHOT_DESCRIPTION", "FlavoredCommandoPrimaryHeadshot", "FLAVORED_COMMANDO_PRIMARY_HEADSHOT_NAME");
 
-			AddSkill(skillDef2, skillFamily);
+			AddSkill(headshotSkillDef, skillFamily);
 
-			SkillDef skillDef3 = NewSkillDef(new SerializableEntityStateType(typeof(Skills.BusterShot)),
+			SkillDef busterShotSkillDef = NewSkillDef(new SerializableEntityStateType(typeof(Skills.BusterShot)),
 				Resources.Load<SkillDef>("skilldefs/toolbotbody/toolbotbodyswap").icon, "FLAVORED_COMMANDO_PRIMARY_BUSTERSHOT_DESCRIPTION", "FlavoredCommandoPrimaryBusterShot", "FLAVORED_COMMANDO_PRIMARY_BUSTERSHOT_NAME");
 
-			AddSkill(skillDef3, skillFamily);
+			AddSkill(busterShotSkillDef, skillFamily);
 
-			SkillDef skillDef4 = NewSkillDef(new SerializableEntityStateType(typeof(Skills.PhaseSlug)),
+			SkillDef phaseSlugSkillDef = NewSkillDef(new SerializableEntityStateType(typeof(Skills.PhaseSlug)),
 				Resources.Load<SkillDef>("skilldefs/toolbotbody/toolbotbodyswap").icon, "FLAVORED_COMMANDO_PRIMARY_PHASESLUG_DESCRIPTION", "FlavoredCommandoPrimaryPhaseSlug", "FLAVORED_COMMANDO_PRIMARY_PHASESLUG_NAME");
 			// Phase Slug is the only one with a real cooldown; it starts at activation, so the
 			// on-hit refund in the damage hook acts on a running timer.
-			skillDef4.baseRechargeInterval = 6f;
-			skillDef4.beginSkillCooldownOnSkillEnd = false;
+			phaseSlugSkillDef.baseRechargeInterval = 6f;
+			phaseSlugSkillDef.beginSkillCooldownOnSkillEnd = false;
 			// Other primaries use Any; this one only lets states of Skill priority or above
 			// interrupt it.
-			skillDef4.interruptPriority = InterruptPriority.Skill;
-			skillDef4.mustKeyPress = true;
+			phaseSlugSkillDef.interruptPriority = InterruptPriority.Skill;
+			phaseSlugSkillDef.mustKeyPress = true;
 
-			AddSkill(skillDef4, skillFamily);
+			AddSkill(phaseSlugSkillDef, skillFamily);
 
 			AddTokens();
 
