@@ -87,7 +87,7 @@ namespace FlavoredCommando.Skills
 		public override void OnDeserialize(NetworkReader reader)
 		{
 			base.OnDeserialize(reader);
-			this.fireIndex = (int)reader.ReadByte();
+			this.fireIndex = reader.ReadByte();
 		}
 
 		private void Fire()

@@ -103,7 +103,7 @@ namespace FlavoredCommando.Skills
 		public override void OnDeserialize(NetworkReader reader)
 		{
 			base.OnDeserialize(reader);
-			this.fireIndex = (int)reader.ReadByte();
+			this.fireIndex = reader.ReadByte();
 		}
 
 		/// <summary>
