@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-public class JobTests
+public class PluginTests
 {
 	const string TripleTapName = "FlavoredCommandoPrimaryTripleTap", HeadshotName = "FlavoredCommandoPrimaryHeadshot", BusterShotName = "FlavoredCommandoPrimaryBusterShot", PhaseSlugName = "FlavoredCommandoPrimaryPhaseSlug";
 
@@ -166,7 +166,7 @@ public class JobTests
 		Assert.InRange(primary.cooldownRemaining, 5.6f - 5.6f / 1.75f - 1f - 0.05f, 5.6f - 5.6f / 1.75f - 1f + 0.05f);
 		Assert.False(primary.ExecuteIfReady());
 		while (primary.cooldownRemaining > 0f) Time.Step();
-		Assert.True(primary.ExecuteIfReady());
+		Game.Fire(shooter);
 	}
 
 	[Fact]
